@@ -1,0 +1,13 @@
+namespace Capture96Classes
+{
+    public enum LogEntryType
+    {
+        None,
+        Information,
+        Warning,
+        Error,
+        ControlCommand,
+        MeasurementObject,
+        InternalObject
+    }
+}

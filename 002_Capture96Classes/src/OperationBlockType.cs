@@ -1,0 +1,14 @@
+namespace Capture96Classes
+{
+    public enum OperationBlockType
+    {
+        Undefiend,
+        ConnectionAttempt,
+        Calibration,
+        PlateTransportInit,
+        PlateOut,
+        PlateIn,
+        Measurement_default,
+        Measurement_method
+    }
+}

@@ -1,0 +1,9 @@
+namespace Capture96Classes
+{
+    public enum PlateTransportPosition
+    {
+        Unknown,
+        In,
+        Out
+    }
+}

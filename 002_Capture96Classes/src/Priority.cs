@@ -1,0 +1,9 @@
+namespace Capture96Classes
+{
+    public enum Priority
+    {
+        undefined,
+        normal,
+        high
+    }
+}

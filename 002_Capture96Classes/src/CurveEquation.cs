@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra.Double.Factorization;
-using MathNet.Numerics.LinearAlgebra.Generic;
+using MathNet.Numerics.LinearAlgebra;
 
 
 namespace Capture96Classes
@@ -157,7 +157,7 @@ namespace Capture96Classes
         {
             // The design matrix is a column of ones plus x, so x[0] is the intercept and x[1] the
             // slope.
-            var matrix = Matrix<double>.CreateFromColumns(new DenseVector[] { new DenseVector(xValues.Length, 1), new DenseVector(xValues) });
+            var matrix = DenseMatrix.OfColumnVectors(DenseVector.Create(xValues.Length, 1), new DenseVector(xValues));
             var c = new DenseVector(yValues);
             var x = matrix.QR().Solve(c);
 
@@ -184,7 +184,7 @@ namespace Capture96Classes
                 yValues[i] = Math.Log(yValues[i]);     
             }
 
-            var matrix = Matrix<double>.CreateFromColumns(new DenseVector[] { new DenseVector(xValues.Length, 1), new DenseVector(xValues) });
+            var matrix = DenseMatrix.OfColumnVectors(DenseVector.Create(xValues.Length, 1), new DenseVector(xValues));
             var c = new DenseVector(yValues);
             var x = matrix.QR().Solve(c);
 

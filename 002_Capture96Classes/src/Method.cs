@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Markup;
-using Ciloci.Flee;
+using Flee.PublicTypes;
 using System.Xml.Serialization;
 
 namespace Capture96Classes
@@ -134,9 +134,9 @@ namespace Capture96Classes
         }
 
 
-        private Ciloci.Flee.ExpressionContext _calculationContext;
+        private Flee.PublicTypes.ExpressionContext _calculationContext;
         [XmlIgnore]
-        public Ciloci.Flee.ExpressionContext CalculationContext
+        public Flee.PublicTypes.ExpressionContext CalculationContext
         {
             get
             {
@@ -242,7 +242,7 @@ namespace Capture96Classes
         public void InitCalculationContext()
         {
             // init calculation context
-            CalculationContext = new Ciloci.Flee.ExpressionContext();
+            CalculationContext = new Flee.PublicTypes.ExpressionContext();
             // add the std Math-class to the functions so that cos, sin, pow, exp, ... can be used in formulas
             CalculationContext.Imports.AddType(typeof(Math));
             // add the class StaticMathFunctions for all user defined function, eg. Avg, Std etc.

@@ -9,6 +9,7 @@ namespace Capture96Classes
         PlateOut,
         PlateIn,
         Measurement_default,
-        Measurement_method
+        Measurement_method,
+        Calibration_silent
     }
 }

@@ -1,0 +1,9 @@
+using System;
+
+namespace Capture96Classes
+{
+    [Serializable()]
+    public class Blanks
+    {
+    }
+}

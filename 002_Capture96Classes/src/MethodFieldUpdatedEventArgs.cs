@@ -1,0 +1,8 @@
+using System;
+
+namespace Capture96Classes
+{
+    public class MethodFieldUpdatedEventArgs : EventArgs
+    {
+    }
+}

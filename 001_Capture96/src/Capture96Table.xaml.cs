@@ -396,7 +396,7 @@ namespace Capture96
 
             // These sentinel values mean that no well is hovered.
             fieldMagnifierEventArgs.Value = -1.0;
-            fieldMagnifierEventArgs.FieldTypeHandle = FieldType.F;
+            fieldMagnifierEventArgs.FieldTypeHandle = FieldType.undefiend;
             fieldMagnifierEventArgs.Index = -1;
             fieldMagnifierEventArgs.Information = null;
 

@@ -182,7 +182,7 @@ namespace Capture96
                     _button_measurement_method.IsEnabled = true;
                     _progressBar_process.Margin = _button_measurement_method.Margin;
                     break;
-                case OperationBlockType.Initialization:
+                case OperationBlockType.ConnectionAttempt:
                     _progressBar_process.Margin = _button_settings.Margin;
                     _button_connectionAttempt.Visibility = Visibility.Visible;
                     break;
@@ -211,7 +211,7 @@ namespace Capture96
         {
             switch (e.Type)
             {
-                case OperationBlockType.Initialization:
+                case OperationBlockType.ConnectionAttempt:
                     _border_connectingInfoScreen.Visibility = Visibility.Collapsed;
                     if (_settingsWindow != null && _connectionWindow.Visibility == Visibility.Hidden)
                         _settingsWindow.SettingsViewStateHandle = SettingsViewState.Normal_View;
@@ -453,19 +453,19 @@ namespace Capture96
 
         private void _button_plateOut_Click(object sender, RoutedEventArgs e)
         {
-            _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal, 
+            _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal, 
                                            internalCommand: InternalUnitCommands.PlateOut);
         }
 
         private void _button_plateIn_Click(object sender, RoutedEventArgs e)
         {
-            _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal, 
+            _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal, 
                                            internalCommand: InternalUnitCommands.PlateIn);
         }
 
         private void _button_calibrate_Click(object sender, RoutedEventArgs e)
         {
-            _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal, 
+            _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal, 
                                            internalCommand: InternalUnitCommands.Calibration);
         }
 
@@ -505,7 +505,7 @@ namespace Capture96
 
             if (_ledetect96.SettingsRef.PlatePosition != PlateTransportPosition.In)
             {
-                if(!_ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
+                if(!_ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
                                                    internalCommand: InternalUnitCommands.PlateOut))
                     return;
                 _measurementDialog._button_measurement.IsEnabled = false;
@@ -629,52 +629,52 @@ namespace Capture96
             switch (_settingsWindow._listBox_lightCylinders.SelectedIndex + 1)
             {
                 case 1:
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.OpenLightCylinder1);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.EjectLightCylinder_1);
                     lccDlg.ShowDialog();
                     lcc_access = true;
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.CloseLightCylinder1);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.LoadLightCylinderInformation_1);
                     break;
                 case 2:
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.OpenLightCylinder2);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.EjectLightCylinder_2);
                     lccDlg.ShowDialog();
                     lcc_access = true;
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.CloseLightCylinder2);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.LoadLightCylinderInformation_2);
                     break;
                 case 3:
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.OpenLightCylinder3);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.EjectLightCylinder_3);
                     lccDlg.ShowDialog();
                     lcc_access = true;
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.CloseLightCylinder3);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.LoadLightCylinderInformation_3);
                     break;
                 case 4:
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.OpenLightCylinder4);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.EjectLightCylinder_4);
                     lccDlg.ShowDialog();
                     lcc_access = true;
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.CloseLightCylinder4);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.LoadLightCylinderInformation_4);
                     break;
                 case 5:
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.OpenLightCylinder5);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.EjectLightCylinder_5);
                     lccDlg.ShowDialog();
                     lcc_access = true;
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.CloseLightCylinder5);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.LoadLightCylinderInformation_5);
                     break;
                 case 6:
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.OpenLightCylinder6);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.EjectLightCylinder_6);
                     lccDlg.ShowDialog();
                     lcc_access = true;
-                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.Normal,
-                                                   internalCommand: InternalUnitCommands.CloseLightCylinder6);
+                    _ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
+                                                   internalCommand: InternalUnitCommands.LoadLightCylinderInformation_6);
                     break;
                 default:
                     return;

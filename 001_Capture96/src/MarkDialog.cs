@@ -58,7 +58,7 @@ namespace Capture96
         private void _button_Click(object sender, RoutedEventArgs e)
         {
 			// Each button's Tag must exactly match a FieldType member name, and case matters.
-			// CLEAR uses "undefined". Any other Tag makes Enum.Parse throw ArgumentException.
+			// CLEAR uses "undefiend". Any other Tag makes Enum.Parse throw ArgumentException.
 			this.FieldTypeHandle =  (Capture96Classes.FieldType)Enum.Parse(typeof(Capture96Classes.FieldType), ((Button)sender).Tag.ToString());
 			// The ListBox order Field, Row, Column has to match MarkType values 0, 1 and 2.
 			this.MarkTypeHandle = (MarkType)_listBox_selectionType.SelectedIndex; 		

@@ -75,7 +75,7 @@ namespace Capture96
             if (e.Value <= -1) _textBox_measurementValue.Text = noValue;
             else _textBox_measurementValue.Text = e.Value.ToString();
 
-            if (e.FieldTypeHandle == FieldType.EMPTY) _textBox_fieldType.Text = noValue;
+            if (e.FieldTypeHandle == FieldType.undefiend) _textBox_fieldType.Text = noValue;
             else _textBox_fieldType.Text = e.FieldTypeHandle.ToString();
 
             if (e.Index <= 0) _textBox_index.Text = noValue;
@@ -132,8 +132,8 @@ namespace Capture96
             string fileName = _fileName == "" ? this.FindResource("newMeasurement").ToString() : _fileName.Split('\\').Last();
             _label_fileName.Content = fileName ?? "";
 
-            _textBox_time.Text = _measurement.TimeStamp_local.ToShortDateString();
-            _textBox_date.Text = _measurement.TimeStamp_local.ToShortTimeString();
+            _textBox_date.Text = _measurement.TimeStamp_local.ToShortDateString();
+            _textBox_time.Text = _measurement.TimeStamp_local.ToShortTimeString();
             _textBox_user.Text = _measurement.User;
             _textBox_ReaderSerialNumber.Text = _measurement.Readerserial;
             _textBox_measFilter.Text = _measurement.MethodRef.MeasurementSettingsRef.MeasFilter.ToString();
@@ -235,7 +235,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.C1P)
+                    if (mf.FieldTypeHandle == FieldType.HPOS)
                     {
                         avHighP += mf.Value_combined;
                         cntHighP++;
@@ -257,7 +257,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.CP)
+                    if (mf.FieldTypeHandle == FieldType.POS)
                     {
                         avPG += mf.Value_combined;
                         cntPG++;
@@ -276,7 +276,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.C2P)
+                    if (mf.FieldTypeHandle == FieldType.LPOS)
                     {
                         avLP += mf.Value_combined;
                         cntLP++;
@@ -295,7 +295,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.CO)
+                    if (mf.FieldTypeHandle == FieldType.CUT)
                     {
                         avCO += mf.Value_combined;
                         cntCO++;
@@ -314,7 +314,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.C2N)
+                    if (mf.FieldTypeHandle == FieldType.LNEG)
                     {
                         avLN += mf.Value_combined;
                         cntLN++;
@@ -333,7 +333,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.CN)
+                    if (mf.FieldTypeHandle == FieldType.NEG)
                     {
                         avN += mf.Value_combined;
                         cntN++;
@@ -352,7 +352,7 @@ namespace Capture96
                 for (int r = 0; r < 8; r++)
                 {
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
-                    if (mf.FieldTypeHandle == FieldType.C1N)
+                    if (mf.FieldTypeHandle == FieldType.HNEG)
                     {
                         avHighN += mf.Value_combined;
                         cntHighN++;
@@ -378,7 +378,7 @@ namespace Capture96
                         // Expressions compile against CalculationContext, which needs the standard
                         // sample variables added in UpdateExtendedInformation first. Each
                         // expression is evaluated twice: once for display, once for the pass flag.
-                        Ciloci.Flee.IGenericExpression<bool> e = _measurement.MethodRef.CalculationContext.CompileGeneric<bool>(expr);
+                        Flee.PublicTypes.IGenericExpression<bool> e = _measurement.MethodRef.CalculationContext.CompileGeneric<bool>(expr);
                         // Longer expressions get one tab and shorter ones two, so the results line
                         // up in the list.
                         if (e.ToString().Length > 16)
@@ -422,11 +422,11 @@ namespace Capture96
                     // Same log/logit transform as the samples: x is ln(concentration) and y is the
                     // logit of the reading scaled to 0..1. Standards and samples must share this
                     // transform to lie on the same axes.
-                    scatterSeriesConcentrations.Points.Add(new DataPoint(Math.Log(concentration.Value_concentration), Math.Log(concentration.Value_measurement / 4.0 / (1 - (concentration.Value_measurement / 4.0)))));
+                    scatterSeriesConcentrations.Points.Add(new ScatterPoint(Math.Log(concentration.Value_concentration), Math.Log(concentration.Value_measurement / 4.0 / (1 - (concentration.Value_measurement / 4.0)))));
                 }
                 else
                 {
-                    scatterSeriesConcentrations.Points.Add(new DataPoint(concentration.Value_concentration, concentration.Value_measurement));
+                    scatterSeriesConcentrations.Points.Add(new ScatterPoint(concentration.Value_concentration, concentration.Value_measurement));
                 }
             }
         }
@@ -464,7 +464,7 @@ namespace Capture96
                             // (log ≤ 0) is stored as "0" and not plotted.
                             if (conc > 0)
                             {
-                                scatterSeriesQnSamples.Points.Add(new DataPoint((conc), (value)));
+                                scatterSeriesQnSamples.Points.Add(new ScatterPoint((conc), (value)));
                                 conc = Math.Pow(Math.E, conc);
                                 mf.AdditionalInformation = Math.Round(conc, 2);
 
@@ -482,7 +482,7 @@ namespace Capture96
 
                             if (conc > 0)
                             {
-                                scatterSeriesQnSamples.Points.Add(new DataPoint((conc), (val)));
+                                scatterSeriesQnSamples.Points.Add(new ScatterPoint((conc), (val)));
                                 mf.AdditionalInformation = Math.Round(conc, 2);
                             }
                             else
@@ -554,12 +554,12 @@ namespace Capture96
             CurveEquation curveEq = _measurement.MethodRef.CurveEquationRef;
 
             // setup the plotmodel
-            plotModel = new PlotModel(this.FindResource(_measurement.MethodRef.CurveEquationRef.GetType().Name).ToString());
+            plotModel = new PlotModel { Title = this.FindResource(_measurement.MethodRef.CurveEquationRef.GetType().Name).ToString() };
 
             // add the two scatterseries
-            scatterSeries_S = new ScatterSeries(this.FindResource("sDataPoints").ToString());
+            scatterSeries_S = new ScatterSeries { Title = this.FindResource("sDataPoints").ToString() };
             scatterSeries_S.MarkerFill = OxyColors.DarkBlue;
-            scatterSeries_QN = new ScatterSeries(this.FindResource("qnDataPoints").ToString());
+            scatterSeries_QN = new ScatterSeries { Title = this.FindResource("qnDataPoints").ToString() };
             scatterSeries_QN.MarkerFill = OxyColors.DarkRed;
 
 
@@ -590,7 +590,7 @@ namespace Capture96
             double t_step_size = 0.004; // currently fixed, could be passed trough another method
             OxyColor color = OxyColors.Gray;
 
-            lineSeriesFunction = new LineSeries(curveEquation.EquationString);
+            lineSeriesFunction = new LineSeries { Title = curveEquation.EquationString };
             lineSeriesFunction.Color = color;
             double yValue;
             // The sweep runs over the reading (y) and asks the equation for the concentration (x),
@@ -630,7 +630,7 @@ namespace Capture96
             double endValue = Math.Log(GetFunctionEndValue(_measurement));
             double t_step_size = 0.004; // currently fixed, could be passed trough another method
             OxyColor color = OxyColors.Gray;
-            lineSeriesFunction = new LineSeries(curveEquation.EquationString);
+            lineSeriesFunction = new LineSeries { Title = curveEquation.EquationString };
             lineSeriesFunction.Color = color;
             double yValue;
             for (yValue = startValue; yValue < endValue; yValue += t_step_size)
@@ -660,10 +660,10 @@ namespace Capture96
 
         private void SetupPlotModelStyle(PlotModel plotModel)
         {
-            plotModel.Axes.Add(new LinearAxis(AxisPosition.Bottom, this.FindResource("concentrationValue").ToString()));
+            plotModel.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, Title = this.FindResource("concentrationValue").ToString() });
             // The reading axis is fixed from 0 to 4, the same range the dashed extrapolation
             // covers.
-            plotModel.Axes.Add(new LinearAxis(AxisPosition.Left, 0, 4, this.FindResource("measurementValue").ToString()));
+            plotModel.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = 0, Maximum = 4, Title = this.FindResource("measurementValue").ToString() });
             plotModel.Axes[0].MajorGridlineStyle = LineStyle.Solid;
             plotModel.Axes[1].MajorGridlineStyle = LineStyle.Solid;
             plotModel.Axes[0].MinorGridlineStyle = LineStyle.Solid;
@@ -672,8 +672,8 @@ namespace Capture96
 
         private void SetupPlotModelStyleLL(PlotModel plotModel)
         {
-            plotModel.Axes.Add(new LinearAxis(AxisPosition.Bottom, 0, 12, this.FindResource("concentrationValueLL").ToString()));
-            plotModel.Axes.Add(new LinearAxis(AxisPosition.Left, -8, 8, this.FindResource("measurementValueLL").ToString()));
+            plotModel.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, Minimum = 0, Maximum = 12, Title = this.FindResource("concentrationValueLL").ToString() });
+            plotModel.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = -8, Maximum = 8, Title = this.FindResource("measurementValueLL").ToString() });
             plotModel.Axes[0].MajorGridlineStyle = LineStyle.Solid;
             plotModel.Axes[1].MajorGridlineStyle = LineStyle.Solid;
             plotModel.Axes[0].MinorGridlineStyle = LineStyle.Solid;
@@ -750,8 +750,8 @@ namespace Capture96
                 bd.Height = pd.PrintableAreaWidth;
                 bd.Margin = new Thickness(5);
                 bd.Padding = new Thickness(50, 50, 50, 50);
-                bd.HorizontalAlignment = HorizontalAlignment.Left;
-                bd.VerticalAlignment = VerticalAlignment.Top;
+                bd.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                bd.VerticalAlignment = System.Windows.VerticalAlignment.Top;
 
                 // hide all elements that would show noise
                 _tabItem_default.Visibility = Visibility.Hidden;

@@ -21,12 +21,12 @@ namespace Capture96
         
         Method _method; 
         /// <summary>
-        /// Slot i counts the wells that use patient index i+1, with Serum_1 and Control sharing
+        /// Slot i counts the wells that use patient index i+1, with QN and QV sharing
         /// these indices. A slot of 0 marks the index as free to hand out.
         /// </summary>
         private List<int> _patientIndexList; 
         /// <summary>
-        /// Slot i counts the Virus_1 wells that use concentration index i+1. Each index in use has
+        /// Slot i counts the S wells that use concentration index i+1. Each index in use has
         /// a Concentration named "S" plus the index in _method.ConcentrationList.
         /// </summary>
         private List<int> _concentrationIndexList; 
@@ -34,6 +34,7 @@ namespace Capture96
         public MethodWindow()
         {
             InitializeComponent();
+            for (int i = 0; i < 1000; i++) _comboBox_shakeLength.Items.Add(i.ToString());
 
             _method = new Method();
             
@@ -106,9 +107,9 @@ namespace Capture96
 
                     fieldType = _method.MethodFieldMatrix[y][x].FieldTypeHandle;
 
-                    if (fieldType == FieldType.Virus_1) _concentrationIndexList[indexHandle - 1]++;
-                    else if (fieldType == FieldType.Serum_1) _patientIndexList[indexHandle - 1]++;
-                    else if (fieldType == FieldType.Control) _patientIndexList[indexHandle - 1]++;
+                    if (fieldType == FieldType.S) _concentrationIndexList[indexHandle - 1]++;
+                    else if (fieldType == FieldType.QN) _patientIndexList[indexHandle - 1]++;
+                    else if (fieldType == FieldType.QV) _patientIndexList[indexHandle - 1]++;
                 }
             }
         }
@@ -313,9 +314,9 @@ namespace Capture96
         {
             MethodField methodField = new MethodField();
 
-            if (_markDialog.FieldTypeHandle == FieldType.Serum_1 || _markDialog.FieldTypeHandle == FieldType.Control)
+            if (_markDialog.FieldTypeHandle == FieldType.QN || _markDialog.FieldTypeHandle == FieldType.QV)
                 methodField = new MethodField(fieldType, GetCurrentPatientIndexAndIncreaseLock(countOnLock), FieldID);
-            else if (_markDialog.FieldTypeHandle == FieldType.Virus_1)
+            else if (_markDialog.FieldTypeHandle == FieldType.S)
             {
                 methodField = new MethodField(fieldType, GetCurrentConcentrationIndexAndIncreaseLock(countOnLock), FieldID);
                 // One concentration is added for each newly allocated index, even when several
@@ -338,11 +339,11 @@ namespace Capture96
             if (methodField_toOveride.IndexHandle > 0)
             {
                 int indexList = methodField_toOveride.IndexHandle - 1;
-                if ((methodField_toOveride.FieldTypeHandle == FieldType.Serum_1) || (methodField_toOveride.FieldTypeHandle == FieldType.Control))
+                if ((methodField_toOveride.FieldTypeHandle == FieldType.QN) || (methodField_toOveride.FieldTypeHandle == FieldType.QV))
                 {
                     _patientIndexList[indexList] = _patientIndexList[indexList] - 1;
                 }
-                else if (methodField_toOveride.FieldTypeHandle == FieldType.Virus_1)
+                else if (methodField_toOveride.FieldTypeHandle == FieldType.S)
                 {
                     _concentrationIndexList[indexList] = _concentrationIndexList[indexList] - 1;
                     if(_concentrationIndexList[indexList] <= 0)                    

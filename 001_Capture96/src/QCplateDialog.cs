@@ -116,11 +116,11 @@ namespace Capture96
         /// </summary>
         public static string Decrypt(string cipherText)
         {
-            string passPhrase = "PASSPHRASE_PLACEHOLDER";
+            string passPhrase = "PLACEHOLDER_PASSWORD";
             // Base64 '+' characters can arrive as spaces. Restoring them keeps FromBase64String
             // from failing.
             cipherText = cipherText.Replace(" ", "+");
-            byte[] initVectorBytes = Encoding.ASCII.GetBytes("SALT_PLACEHOLDER");
+            byte[] initVectorBytes = new byte[13]; // the salt of QCplateResults.Encrypt
             byte[] cipherTextBytes = Convert.FromBase64String(cipherText);
             using (Aes aes = Aes.Create())
             {

@@ -1,0 +1,10 @@
+namespace Capture96
+{
+    public enum MarkType
+    {
+        oneNumbered,
+        twoNumbered_horizontally,
+        twoNumbered_vertically,
+        allTheSame
+    }
+}

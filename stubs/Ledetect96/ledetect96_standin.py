@@ -24,7 +24,8 @@ The plate file: per wavelength a line "<wavelength>" followed by 8 lines (rows A
 a wavelength not in the file reads 0.
 
 Lines on standard input steer it: "busy <n>" answers "RY" to the next n commands,
-"slot <n> <serial> <wavelength>" puts a light cylinder into slot n.
+"slot <n> <serial> <wavelength>" puts a light cylinder into slot n; each line is answered "ok"
+on standard output once it is in force.
 
 usage: ledetect96_standin.py [--serial nnnn] [--plate FILE] [--slot n:serial:wavelength ...]
 """
@@ -131,6 +132,8 @@ def main():
             elif line.startswith("slot"):
                 n, serial, wavelength = (int(v) for v in line.split()[1:])
                 reader.slots[n] = (serial, wavelength)
+            if line:
+                print("ok", flush=True)
         if master in readable:
             received += os.read(master, 1024)
             while b"\r" in received:

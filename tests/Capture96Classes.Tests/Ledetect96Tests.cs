@@ -205,7 +205,6 @@ namespace Capture96Classes.Tests
             Connect();
 
             _standIn.Steer("busy 2");
-            System.Threading.Thread.Sleep(200);
             _ledetect96.PerformUnitCommand(false, Priority.normal, InternalUnitCommands.PlateOut);
             _events.WaitFor("Finished:PlateOut");
             Assert.Equal(2, _events.All.Count(e => e == "Log:ControlCommand:-> OD"));
@@ -213,7 +212,6 @@ namespace Capture96Classes.Tests
             Assert.Equal(PlateTransportPosition.Unknown, _ledetect96.SettingsRef.PlatePosition);
 
             _standIn.Steer("busy 3");
-            System.Threading.Thread.Sleep(200);
             _ledetect96.PerformUnitCommand(true, Priority.normal, InternalUnitCommands.PlateOut);
             _events.WaitFor("Finished:PlateOut", 2);
             Assert.Equal(2 + 4, _events.All.Count(e => e == "Log:ControlCommand:-> OD"));

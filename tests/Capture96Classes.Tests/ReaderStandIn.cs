@@ -32,6 +32,7 @@ namespace Capture96Classes.Tests
         {
             _process.StandardInput.WriteLine(line);
             _process.StandardInput.Flush();
+            _process.StandardOutput.ReadLine();
         }
 
         public void Dispose()

@@ -328,7 +328,7 @@ namespace Capture96Classes
                     RequestFirmwareVersion(ensureMessageDelivery);
                     break;
                 case InternalUnitCommands.RequestSerialNumber:
-                    RequestSerialNumber(SendCommand(ensureMessageDelivery, "RS", DefaultReplyTimeout_ms));
+                    StoreSerialNumber(SendCommand(ensureMessageDelivery, "RS", DefaultReplyTimeout_ms));
                     break;
                 default:
                     if (internalCommand >= InternalUnitCommands.EjectLightCylinder_1 && internalCommand <= InternalUnitCommands.EjectLightCylinder_6)
@@ -385,7 +385,7 @@ namespace Capture96Classes
                         Raise(ConnectionAttemptWarning, EventArgs.Empty);
                     }
                 }
-                RequestSerialNumber(reply);
+                StoreSerialNumber(reply);
                 RequestFirmwareVersion(true);
                 for (int slot = 1; slot <= 6; slot++)
                     RequestLightCylinder(true, slot);
@@ -403,7 +403,7 @@ namespace Capture96Classes
                 PerformOperationBlock(OperationBlockType.Calibration_silent, 20000, () => Calibrate(true));
         }
 
-        private void RequestSerialNumber(string reply)
+        private void StoreSerialNumber(string reply)
         {
             serialNumber = reply.Substring(reply.Length - 5, 4);
             SettingsRef.Instrument = serialNumber;

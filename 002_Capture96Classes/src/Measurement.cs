@@ -112,6 +112,7 @@ namespace Capture96Classes
                 concentration.PrecisionIndex = 0;
             }
 
+            StandardSample blanks = GetStandardSample(FieldType.BLK);
             for (int c = 0; c < 12; c++)
                 for (int r = 0; r < 8; r++)
                 {
@@ -119,11 +120,10 @@ namespace Capture96Classes
                     field.Value_combined = readings[c][r];
                     MeasurementFieldMatrix[c][r] = field;
                     if (field.FieldTypeHandle == FieldType.BLK)
-                        GetStandardSample(FieldType.BLK).Value += field.Value_combined;
+                        blanks.Value += field.Value_combined;
                 }
 
             MethodRef.AverageBlanksBeforeSubstraction();
-            StandardSample blanks = GetStandardSample(FieldType.BLK);
             foreach (MeasurementField field in AllFields())
             {
                 if (blanks != null)
@@ -138,8 +138,12 @@ namespace Capture96Classes
                         concentration.PrecisionIndex++;
                     }
                 }
-                else if (field.FieldTypeHandle != FieldType.BLK && GetStandardSample(field.FieldTypeHandle) != null)
-                    GetStandardSample(field.FieldTypeHandle).Value += field.Value_combined;
+                else if (field.FieldTypeHandle != FieldType.BLK)
+                {
+                    StandardSample standardSample = GetStandardSample(field.FieldTypeHandle);
+                    if (standardSample != null)
+                        standardSample.Value += field.Value_combined;
+                }
             }
             MethodRef.CalculateFieldInformationLists();
             MethodRef.AddStandardSamplesToCalculationContext();

@@ -389,15 +389,15 @@ namespace Capture96
                     _button_QCplate.IsEnabled = false;
                     break;
                 case PlateTransportPosition.Out:
-                    _button_plateOut.IsEnabled = true;
-                    _button_plateIn.IsEnabled = false;
+                    _button_plateOut.IsEnabled = false;
+                    _button_plateIn.IsEnabled = true;
                     _button_measurement_default.IsEnabled = true;
                     _button_measurement_method.IsEnabled = true;
                     _button_QCplate.IsEnabled = true;
                     break;
                 case PlateTransportPosition.In:
-                    _button_plateOut.IsEnabled = false;
-                    _button_plateIn.IsEnabled = true;
+                    _button_plateOut.IsEnabled = true;
+                    _button_plateIn.IsEnabled = false;
                     _button_measurement_default.IsEnabled = true;
                     _button_measurement_method.IsEnabled = true;
                     _button_QCplate.IsEnabled = true;
@@ -471,7 +471,7 @@ namespace Capture96
 
         private void _button_measurement_default_Click(object sender, RoutedEventArgs e)
         {
-            Measure(isDialogEnabled: true);
+            Measure(isDialogEnabled: _ledetect96.SettingsRef.IsDeafultMeasurementDialogEnabled);
         }
 
         private void _button_measurement_method_Click(object sender, RoutedEventArgs e)
@@ -482,7 +482,7 @@ namespace Capture96
             if (dialog.ShowDialog() != true)
                 return;
             
-            Measure(isDialogEnabled: true, methodFileName: dialog.FileName, methodSafeFileName: dialog.SafeFileName);
+            Measure(isDialogEnabled: _ledetect96.SettingsRef.IsMethodMeasurementDialogEnabled, methodFileName: dialog.FileName, methodSafeFileName: dialog.SafeFileName);
         }
 
         private void Measure(bool isDialogEnabled, string methodFileName = "", string methodSafeFileName = "")
@@ -503,20 +503,30 @@ namespace Capture96
                 _measurementDialog.Information = "(Method: " + methodSafeFileName.Replace(".meth", "") + ")";
             }
 
-            if (_ledetect96.SettingsRef.PlatePosition != PlateTransportPosition.In)
+            bool isPlateIn = _ledetect96.SettingsRef.PlatePosition == PlateTransportPosition.In;
+            if (!isPlateIn)
             {
                 if(!_ledetect96.PerformUnitCommand(ensureMessageDelivery: false, priority: Priority.normal,
                                                    internalCommand: InternalUnitCommands.PlateOut))
+                {
+                    CloseUnshownMeasurementDialog();
                     return;
+                }
                 _measurementDialog._button_measurement.IsEnabled = false;
             }
             else
             {
                 _measurementDialog._button_measurement.IsEnabled = true;
             }
-            if (_measurementDialog.ShowDialog() != true)
-                return;
-            
+            // The dialog shows where it is enabled, and where the plate must first come out for loading.
+            if (isDialogEnabled || !isPlateIn)
+            {
+                if (_measurementDialog.ShowDialog() != true)
+                    return;
+            }
+            else
+                CloseUnshownMeasurementDialog();
+
             if (_settingsWindow != null)
                 _settingsWindow.LoadMeasurementSettings_Default();
             _ledetect96.ProcessMeasurement(true, methodLoaded);
@@ -524,6 +534,15 @@ namespace Capture96
 
         private void _measurementDialog_Closed(Object sender, EventArgs e)
         {
+            _measurementDialog = null;
+        }
+
+        /// <summary>
+        /// A dialog that is not shown is closed and cleared here, or later measurements are refused.
+        /// </summary>
+        private void CloseUnshownMeasurementDialog()
+        {
+            _measurementDialog.Close(); // leaves Application.Windows, so the program can still end with its last window
             _measurementDialog = null;
         }
 
@@ -712,7 +731,8 @@ namespace Capture96
                 _extendedLogWindow.ShouldClose = true;
                 _extendedLogWindow.Close();
             }
-            _measurementWindowList.ForEach(mw => mw.Close());
+            // Closing a window removes it from the list (measurementWindow_Closed), so close from a copy.
+            _measurementWindowList.ToList().ForEach(mw => mw.Close());
             _measurementWindowList.Clear();
 
             _ledetect96.Close();

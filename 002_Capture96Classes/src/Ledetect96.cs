@@ -452,6 +452,8 @@ namespace Capture96Classes
                 Settings.MeasurementSettings measurementSettings = method.MeasurementSettingsRef;
                 measurementSettings.MeasurementID = SettingsRef.MeasurementSettingsRef.MeasurementID;
 
+                // read from the reader: the QC windows move the plate without Ledetect96
+                RequestPlatePosition(ensureMessageDelivery);
                 if (SettingsRef.PlatePosition != PlateTransportPosition.In)
                 {
                     SendCommand(ensureMessageDelivery, "ID", MovementReplyTimeout_ms);

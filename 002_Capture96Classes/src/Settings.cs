@@ -308,6 +308,7 @@ namespace Capture96Classes
             this.Instrument = "";
             this.Firmware = "";
             this.SerialPortName = "";
+            this.AutoYI = true; // a new reader answers "RP:U" until its plate transport is initialised
             this.IsDeafultMeasurementDialogEnabled = true;
             this.IsMethodMeasurementDialogEnabled = true;
             this.MeasurementSettingsRef = new MeasurementSettings();

@@ -23,6 +23,7 @@ namespace Capture96Classes.Tests
             if (Directory.Exists(configHome))
                 Directory.Delete(configHome, true);
             _ledetect96 = new Ledetect96();
+            _ledetect96.SettingsRef.AutoYI = false; // the tests move the plate themselves
             _events = new RaisedEvents(_ledetect96);
         }
 
@@ -72,7 +73,7 @@ namespace Capture96Classes.Tests
         [Fact]
         public void AutoInitAndAutoCalibrationFollowTheConnectionAttempt()
         {
-            _ledetect96.SettingsRef.AutoYI = true;
+            _ledetect96.SettingsRef.AutoYI = new Settings().AutoYI; // on for a first connection
             _ledetect96.SettingsRef.AutoPI = true;
             Connect();
 
@@ -169,6 +170,31 @@ namespace Capture96Classes.Tests
             Assert.NotEmpty(method.CurveEquationRef.Parameters);
             Assert.IsType<double>(measurement.MeasurementFieldMatrix[0][7].AdditionalInformation);
             Assert.DoesNotContain("Log:ControlCommand:-> MNaf0", _events.All);
+        }
+
+        [Fact]
+        public void MeasurementAfterThePlateWasMovedOutBehindItsBackBringsItInFirst()
+        {
+            Connect(Slots + " --plate " + WritePlateFile());
+            _ledetect96.SettingsRef.MeasurementSettingsRef.MeasFilter = 450;
+            _ledetect96.PerformUnitCommand(false, Priority.normal, InternalUnitCommands.PlateIn);
+            _events.WaitFor("Finished:PlateIn");
+
+            // as the QC windows do: the plate goes out through the port while Ledetect96 is blocked
+            Ledetect96.comIsBlockedByCheckplatetest = true;
+            Ledetect96._serialPort_unit.Write("OD\r");
+            string reply = "";
+            while (!reply.Contains("\r"))
+                reply += Ledetect96._serialPort_unit.ReadExisting();
+            Ledetect96.comIsBlockedByCheckplatetest = false;
+            Assert.Equal(PlateTransportPosition.In, _ledetect96.SettingsRef.PlatePosition);
+
+            _ledetect96.ProcessMeasurement(true, null);
+            _events.WaitFor("Finished:Measurement_default");
+
+            var commands = _events.All.SkipWhile(e => e != "Started:Measurement_default:-1").Where(e => e.StartsWith("Log:ControlCommand:->")).ToList();
+            Assert.Equal(new[] { "Log:ControlCommand:-> RP", "Log:ControlCommand:-> ID", "Log:ControlCommand:-> RP", "Log:ControlCommand:-> MNaf450" }, commands.Take(4));
+            Assert.Equal(0.5, Assert.Single(_events.Measurements).MeasurementFieldMatrix[0][0].Value_combined, 9);
         }
 
         [Fact]

@@ -18,6 +18,11 @@ namespace Capture96
         /// this is the caller's array, so later ID changes are written into that array.
         /// </summary>
         private MeasurementField[][] _fieldMatrix;
+        /// <summary>
+        /// The method's own matrix after the MethodField overload of InitializeTable, so that ID
+        /// changes reach the method too; null for a measurement.
+        /// </summary>
+        private MethodField[][] _methodFieldMatrix;
 
         public delegate void dCellSelectionChanged(object sender, List<Point> selectedCells);
         public event dCellSelectionChanged CellSelectionChanged;
@@ -93,6 +98,7 @@ namespace Capture96
 
         public void InitializeTable(MethodField[][] methodFieldMatrix)
         {
+            this._methodFieldMatrix = methodFieldMatrix;
             this._grid_valueTable.Children.Clear();
             for (int y = 0; y < 8; y++)
             {
@@ -171,6 +177,8 @@ namespace Capture96
                 foreach (Point b in _selectedCells)
                 {
                     ((MethodField)_fieldMatrix[(int)b.X][(int)b.Y]).FieldID = _IDChangeDialog.IDfield;
+                    if (_methodFieldMatrix != null)
+                        _methodFieldMatrix[(int)b.X][(int)b.Y].FieldID = _IDChangeDialog.IDfield;
                     UpdateVisualField(_fieldMatrix[(int)b.X][(int)b.Y], (int)b.X, (int)b.Y);
                 }
             }

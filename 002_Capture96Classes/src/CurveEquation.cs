@@ -201,18 +201,21 @@ namespace Capture96Classes
 
         /// <summary>
         /// Cuts the text to three digits after the separator without rounding, and also handles a
-        /// comma separator. For example, 1.23456 gives "1.234" and 5 stays "5".
+        /// comma separator. For example, 1.23456 gives "1.234" and 5 stays "5"; an exponent is kept,
+        /// so 1.23456E-05 gives "1.234E-05".
         /// </summary>
         protected string ShortParameterString(double parameter)
         {
             string returnString = parameter.ToString();
+            string exponent = returnString.Contains('E') ? returnString.Substring(returnString.IndexOf('E')) : "";
+            returnString = returnString.Substring(0, returnString.Length - exponent.Length);
 
             if (returnString.Contains('.'))
                 returnString = returnString.Substring(0, Math.Min(returnString.Length, returnString.IndexOf('.') + 4));
             else if (returnString.Contains(','))
                 returnString = returnString.Substring(0, Math.Min(returnString.Length, returnString.IndexOf(',') + 4));
             
-            return returnString;
+            return returnString + exponent;
         }
 
         /// <summary>

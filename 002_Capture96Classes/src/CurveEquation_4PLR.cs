@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.LinearAlgebra.Double;
+using MathNet.Numerics.Optimization;
 
 namespace Capture96Classes
 {
@@ -44,7 +47,11 @@ namespace Capture96Classes
             {
                 double[] xValues, yValues;
                 GetXYArraysFromConcentrations(concentrationList, out xValues, out yValues);
-                Parameters = GetPolyParameterList(xValues, yValues, 3);
+                // least squares fit of EquationFunction's form, with Parameters[2] fitted as its logarithm so that
+                // 1 + x*Parameters[2] stays positive, starting from a curve that runs from the first point to the last
+                var model = ObjectiveFunction.NonlinearModel((Vector<double> p, double x) => p[1] + (p[0] - p[1]) / Math.Pow(1 + x * Math.Exp(p[2]), p[3]), new DenseVector(xValues), new DenseVector(yValues));
+                Vector<double> fit = new LevenbergMarquardtMinimizer().FindMinimum(model, new DenseVector(new[] { yValues.First(), yValues.Last(), 0, 1 })).MinimizingPoint;
+                Parameters = new List<double>() { fit[0], fit[1], Math.Exp(fit[2]), fit[3] };
             }
 
             return Parameters;

@@ -280,7 +280,7 @@ namespace Capture96Classes
                     string fieldType = fieldTypes[i];
                     if ((fieldType != "S") && (fieldType != "undefiend") && (fieldType != "QN") && (fieldType != "QV"))
                     {
-                        if (CutOffList[j].Contains(fieldType))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(CutOffList[j], @"\b" + fieldType + @"\b"))
                         {
                             if (StandardSampleList.Exists(element => element.TypeHandle == (FieldType)Enum.Parse(typeof(FieldType), fieldType)) == false)
                                 throw new Exception("methodValidationFormulaError");
@@ -413,8 +413,7 @@ namespace Capture96Classes
                 cutOffListOrdered.Add(cutOffExpresion);
                 cutOffListOrdered.Add(classificationExpression);
 
-                CutOffList.Remove(cutOffExpresion);
-                CutOffList.Remove(classificationExpression);
+                CutOffList.RemoveRange(index1 - 1, 2);
             }
             cutOffListOrdered.Add(CutOffList[0]);
             CutOffList = cutOffListOrdered;

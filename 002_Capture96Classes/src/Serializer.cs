@@ -74,10 +74,9 @@ namespace Capture96Classes
         {
             try
             {
-                TextWriter tw = new StreamWriter(fileName);
                 XmlSerializer s = new XmlSerializer(objectRef.GetType());
-                s.Serialize(tw, objectRef);
-                tw.Close();
+                using (TextWriter tw = new StreamWriter(fileName))
+                    s.Serialize(tw, objectRef);
 
                 encrypt(fileName);
             }
@@ -93,13 +92,17 @@ namespace Capture96Classes
             try
             {
                 decrypt(fileName);
-                XmlSerializer s = new XmlSerializer(type);
-                TextReader tr = new StreamReader(fileName);
-                objectRef = s.Deserialize(tr);
-                tr.Close();
-
-                // encrypt it ones again
-                encrypt(fileName);
+                try
+                {
+                    XmlSerializer s = new XmlSerializer(type);
+                    using (TextReader tr = new StreamReader(fileName))
+                        objectRef = s.Deserialize(tr);
+                }
+                finally
+                {
+                    // encrypt it ones again, also when it could not be read
+                    encrypt(fileName);
+                }
 
                 return objectRef;
             }
@@ -115,9 +118,8 @@ namespace Capture96Classes
             try
             {
                 XmlSerializer s = new XmlSerializer(type);
-                TextReader tr = new StreamReader(fileName);
-                objectRef = s.Deserialize(tr);
-                tr.Close();
+                using (TextReader tr = new StreamReader(fileName))
+                    objectRef = s.Deserialize(tr);
                 return objectRef;
             }
             catch (Exception ex)
@@ -130,10 +132,9 @@ namespace Capture96Classes
         {
             try
             {
-                System.IO.TextWriter tw = new System.IO.StreamWriter(fileName);
                 var s = new System.Xml.Serialization.XmlSerializer(objectRef.GetType());
-                s.Serialize(tw, objectRef);
-                tw.Close();
+                using (System.IO.TextWriter tw = new System.IO.StreamWriter(fileName))
+                    s.Serialize(tw, objectRef);
             }
             catch (Exception ex)
             {

@@ -72,13 +72,13 @@ namespace Capture96Classes.Tests
         [Fact]
         public void FourParameterFitUsesItsParametersInTheLogisticForm()
         {
+            // concentration = 60 + (0.5 - 60) / (1 + 0.8 * measurement)^2
+            Func<double, double> model = x => 60 + (0.5 - 60) / Math.Pow(1 + 0.8 * x, 2);
             CurveEquation_4PLR curveEquation = new CurveEquation_4PLR();
-            curveEquation.CalculateParameters(Series(6));
+            curveEquation.CalculateParameters(Measurements.Select((x, i) => new Concentration("S" + (i + 1)) { Value_measurement = x, Value_concentration = model(x) }).ToList());
 
-            List<double> p = curveEquation.Parameters;
-            Assert.Equal(4, p.Count);
-            double expected = p[1] + (p[0] - p[1]) / Math.Pow(1 + 0.7 * p[2], p[3]);
-            Assert.Equal(expected, curveEquation.EquationFunction(0.7), 9);
+            AssertParameters(new double[] { 0.5, 60, 0.8, 2 }, curveEquation.Parameters.Select(p => Math.Round(p, 2)).ToList());
+            Assert.Equal(model(0.7), curveEquation.EquationFunction(0.7), 3);
             Assert.StartsWith("y(x) = ", curveEquation.EquationString);
             Assert.Contains(") / ( 1 + x*", curveEquation.EquationString);
             AssertNoFitWithFewerPoints(curveEquation, 4);

@@ -141,6 +141,11 @@ namespace Capture96Classes.Tests
             Assert.IsType<CurveEquation_LLSR>(read.MethodRef.CurveEquationRef);
             // the file stays encrypted after reading
             Assert.DoesNotContain("lab user", File.ReadAllText(fileName));
+
+            // and after a read that fails, here for another type
+            Assert.Throws<InvalidOperationException>(() => Serializer.DeserializeObjectFromCryptoFile(fileName, typeof(Method)));
+            Assert.DoesNotContain("lab user", File.ReadAllText(fileName));
+            Assert.Equal("lab user", ((Measurement)Serializer.DeserializeObjectFromCryptoFile(fileName, typeof(Measurement))).User);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -18,13 +19,17 @@ namespace Capture96Classes.Tests
         }
 
         [Fact]
-        public void CutOffNamingAControlNotOnThePlateFails()
+        public void CutOffMayNameOnlyControlsOnThePlate()
         {
             Method method = TestMethods.CreateMethod(new CurveEquation_LLSR(), 5);
             method.CutOffList[1] = "HPOS*0.5";
 
             Exception ex = Assert.Throws<Exception>(() => method.Validate());
             Assert.Equal("methodValidationFormulaError", ex.Message);
+
+            // HPOS on the plate in place of POS: the name POS inside HPOS asks for no POS well
+            TestMethods.SetField(method, 0, 4, FieldType.HPOS, -1);
+            Assert.True(method.Validate());
         }
 
         [Fact]
@@ -73,6 +78,11 @@ namespace Capture96Classes.Tests
 
             Assert.Equal(new[] { "grey", "CUT*1.1", "negative", "CUT*0.9", "positive" }, method.CutOffList);
             Assert.Equal(2.2, method.EvaluateCutOff(1), 9);
+
+            // a category named twice keeps each pair together
+            method.CutOffList = new List<string> { "grey", "CUT*0.9", "grey", "CUT*1.1", "positive" };
+            method.OrderCutOffs();
+            Assert.Equal(new[] { "grey", "CUT*1.1", "grey", "CUT*0.9", "positive" }, method.CutOffList);
         }
     }
 }

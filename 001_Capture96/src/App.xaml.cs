@@ -34,8 +34,12 @@ namespace Capture96
 		public static System.Diagnostics.Process PriorProcess() {
 			var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
 			// Only another process started from the same executable file counts as a prior copy; a
-			// same-named program elsewhere does not.
-			var lRetVal = System.Diagnostics.Process.GetProcessesByName(currentProcess.ProcessName).FirstOrDefault(e => e.Id != currentProcess.Id && e.MainModule.FileName == currentProcess.MainModule.FileName);
+			// same-named program elsewhere does not, nor one whose file this user may not read
+			// (another user's, an elevated or an other-bitness process).
+			var lRetVal = System.Diagnostics.Process.GetProcessesByName(currentProcess.ProcessName).FirstOrDefault(e => {
+				try { return e.Id != currentProcess.Id && e.MainModule.FileName == currentProcess.MainModule.FileName; }
+				catch (System.ComponentModel.Win32Exception) { return false; }
+			});
 			return lRetVal;
 		}
 		

@@ -182,6 +182,9 @@ namespace Capture96
                     UpdateVisualField(_fieldMatrix[(int)b.X][(int)b.Y], (int)b.X, (int)b.Y);
                 }
             }
+            else
+                foreach (Point b in _selectedCells)
+                    UpdateVisualField(_fieldMatrix[(int)b.X][(int)b.Y], (int)b.X, (int)b.Y);
             _selectedCells.Clear();
         }
 

@@ -59,6 +59,8 @@ namespace Capture96
                 // Scan theads already running: don't start another one
                 return;
 
+            // set here already, so a second click before the thread runs starts no second scan
+            _portsAreLoading = true;
             // start asyncronous getting of COM ports connected to Ledetect 96
             Thread thr = new Thread(() => GetCurrentlyConnectedLedetects());
             // This thread stops only when a device is found or the window starts closing.
@@ -123,9 +125,6 @@ namespace Capture96
             button.Foreground = System.Windows.Media.Brushes.White;
             button.Background = (System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFrom("#FF282828");
             button.Content = serialNumber;
-            // This runs once per button, so the shared serial number ends up holding the last
-            // device listed.
-            Ledetect96.serialNumber = serialNumber;
             // The port name travels in Tag and is read back when the button is pressed.
             button.Tag = portName;
             button.PreviewMouseDown += button_PreviewMouseDown;
@@ -133,8 +132,14 @@ namespace Capture96
             int i = _grid_ledetectSelection.Children.Count;
 
             // Only counts of one to five get centred columns. From the sixth button on, the layout
-            // set for five stays, and each new button keeps the grid's default column 0.
-            if (i > 5) return;
+            // set for five stays, and each new button gets a spacer and a column of its own.
+            if (i > 5)
+            {
+                _grid_ledetectSelection.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2) });
+                _grid_ledetectSelection.ColumnDefinitions.Add(new ColumnDefinition());
+                Grid.SetColumn(button, (i - 1) * 2);
+                return;
+            }
 
             Button test;
 
@@ -179,6 +184,8 @@ namespace Capture96
         private void button_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             Button button = (Button)sender;
+            // the serial number of the device pressed, which the button shows
+            Ledetect96.serialNumber = button.Content.ToString();
             OnLedetectConnection(this, new LedetectConnectionEventArgs { PortName = button.Tag.ToString() });
         }
 

@@ -490,6 +490,17 @@ namespace Capture96
             Method methodLoaded = null;
             if (_measurementDialog != null)
                 return;
+            // loaded before the dialog exists, so a file that cannot be read leaves no dialog behind
+            try
+            {
+                if (methodFileName != "")
+                    methodLoaded = (Method) Serializer.DeserializeObjectFromFile(methodFileName, typeof(Method));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
 
             _measurementDialog = new MeasurementDialog(_ledetect96.SettingsRef);
             _measurementDialog.Closed += new EventHandler(_measurementDialog_Closed);
@@ -497,7 +508,6 @@ namespace Capture96
 
             if (methodFileName != "")
             {
-                methodLoaded = (Method) Serializer.DeserializeObjectFromFile(methodFileName, typeof(Method));
                 _measurementDialog.DisableValueControls();
                 _measurementDialog.UpdateMeasurementSettings(methodLoaded.MeasurementSettingsRef);
                 _measurementDialog.Information = "(Method: " + methodSafeFileName.Replace(".meth", "") + ")";

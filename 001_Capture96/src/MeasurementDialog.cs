@@ -89,8 +89,8 @@ namespace Capture96
 				else _settings.MeasurementSettingsRef.MeasFilter =  0;
 
 			if(_comboBox_refFilter.SelectedItem==null)
-				if(_comboBox_measFilter.Items.Count>0) _comboBox_measFilter.SelectedIndex = 0;
-				else _settings.MeasurementSettingsRef.MeasFilter =  0;
+				if(_comboBox_refFilter.Items.Count>0) _comboBox_refFilter.SelectedIndex = 0;
+				else _settings.MeasurementSettingsRef.RefFilter =  0;
 
            
 

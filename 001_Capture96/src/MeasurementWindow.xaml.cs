@@ -43,6 +43,7 @@ namespace Capture96
             // Language changes re-run the display update so resource-based texts are looked up
             // again.
             App.Instance.LanguageChangedEvent += Instance_LanguageChangedEvent;
+            Closed += (sender, e) => App.Instance.LanguageChangedEvent -= Instance_LanguageChangedEvent;
         }
 
         void Instance_LanguageChangedEvent(object sender, EventArgs e)
@@ -113,7 +114,7 @@ namespace Capture96
                     _textBox_information.Text = info;
                 }
                 catch
-                { }
+                { _textBox_information.Text = info; } // not a number after all: shown as it is
             }
         }
 
@@ -460,9 +461,9 @@ namespace Capture96
                             // result.
                             double value = Math.Log(mf.Value_combined / 4.0 / (1 - (mf.Value_combined / 4.0)));
 
-                            // The test is on the logged value, so a concentration of 1 or less
-                            // (log ≤ 0) is stored as "0" and not plotted.
-                            if (conc > 0)
+                            // The test is on the concentration e^x, as for the other types, so
+                            // only a well with no finite log value is stored as "0" and not plotted.
+                            if (Math.Pow(Math.E, conc) > 0)
                             {
                                 scatterSeriesQnSamples.Points.Add(new ScatterPoint((conc), (value)));
                                 conc = Math.Pow(Math.E, conc);
@@ -626,8 +627,9 @@ namespace Capture96
         private void GetFunctionSeriesLL(CurveEquation curveEquation, out LineSeries lineSeriesFunction, out LineSeries lineSeriesFunctionBelow, out LineSeries lineSeriesFunctionAbove)
         {
             // get start and end value for the function
-            double startValue = Math.Log(GetFunctionStartValue(_measurement));
-            double endValue = Math.Log(GetFunctionEndValue(_measurement));
+            // the same logit of the reading as the points
+            double startValue = Math.Log(GetFunctionStartValue(_measurement) / 4.0 / (1 - GetFunctionStartValue(_measurement) / 4.0));
+            double endValue = Math.Log(GetFunctionEndValue(_measurement) / 4.0 / (1 - GetFunctionEndValue(_measurement) / 4.0));
             double t_step_size = 0.004; // currently fixed, could be passed trough another method
             OxyColor color = OxyColors.Gray;
             lineSeriesFunction = new LineSeries { Title = curveEquation.EquationString };
@@ -715,9 +717,8 @@ namespace Capture96
             {
                 try
                 {
-                    // Puts type 3 S wells back into logged form right before saving. After a
-                    // successful save they stay that way in memory until the next ProcessQnSamples
-                    // pass.
+                    // Puts type 3 S wells back into logged form right before saving; the update
+                    // below turns them into concentrations again, as a language switch does.
                     logConcForLoadedMeth();
                     _measurement.SaveToCryptoFile(sfd.FileName);
                     _fileName = sfd.FileName;
@@ -726,6 +727,10 @@ namespace Capture96
                 {
                     MessageBox.Show(ex.Message);
                     return;
+                }
+                finally
+                {
+                    UpdateMeasurementInformation();
                 }
             }
         }

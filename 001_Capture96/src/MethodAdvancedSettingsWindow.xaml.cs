@@ -123,7 +123,7 @@ namespace Capture96
             for (int i = 0; i < _listBox_concentrations.Items.Count; i++)
             {
                 Grid listBoxItem = (Grid)_listBox_concentrations.Items[i];
-                int delete = -1;
+                int delete = i; // stays set when the method has no concentrations left
                 bool match = false;
 
                 foreach (Concentration conStep in _method.ConcentrationList)

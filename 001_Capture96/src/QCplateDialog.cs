@@ -78,9 +78,9 @@ namespace Capture96
                 {
                     StreamReader tr = new StreamReader(openFileDialog.FileName);
                     string encryptedString = tr.ReadToEnd();
+                    tr.Close();
                     encryptedString = Decrypt(encryptedString);
                     nominalsFromFile = encryptedString;
-                    tr.Close();
                     // This dialog closes before the results window opens, so the results window is
                     // not owned by it.
                     this.Close();
@@ -100,9 +100,9 @@ namespace Capture96
             {
                 StreamReader tr = new StreamReader(openFileDialog.FileName);
                 string encryptedString = tr.ReadToEnd();
+                tr.Close();
                 encryptedString = Decrypt(encryptedString);
                 nominalsFromFile = encryptedString;
-                tr.Close();
                 this.Close();
                 _QCplateResults = new QCplateResults(nominalsFromFile);
                 _QCplateResults.Show();
@@ -178,14 +178,16 @@ namespace Capture96
 
         /// <summary>
         /// Sends the command with a trailing CR, waits 100 ms, then blocks the calling thread until
-        /// the accumulated reply contains a CR.
+        /// the accumulated reply contains a CR, or for a minute at most (as long as a plate movement
+        /// may take); then the reply so far is returned.
         /// </summary>
         private string sendCommand(string data)
         {
             serialPort.Write(data+"\r");
             Thread.Sleep(100);
             string vratka = "";
-            while (!vratka.Contains("\r")) vratka += serialPort.ReadExisting();
+            DateTime deadline = DateTime.Now.AddMilliseconds(60000);
+            while (!vratka.Contains("\r") && DateTime.Now < deadline) { Thread.Sleep(10); vratka += serialPort.ReadExisting(); }
             // A reply containing "RY" resends the same command, and the resent command's reply is
             // returned instead.
             if (vratka.Contains("RY")) vratka =  sendCommand(data);

@@ -309,10 +309,10 @@ namespace Capture96
             if (ok)worker.ReportProgress(1, "Holes - row 1 \t OK");
             
             ok = true;
-            if (res[0, 0] > 110)
+            if (res[0, 11] > 110)
             {
                 ok = false;
-                worker.ReportProgress(1, "Holes - row 12 \t WARNING\r-> " + ((Convert.ToDouble(res[0, 0])) / 10000).ToString("0.000") + " OD");
+                worker.ReportProgress(1, "Holes - row 12 \t WARNING\r-> " + ((Convert.ToDouble(res[0, 11])) / 10000).ToString("0.000") + " OD");
             }
 
             if (res[7, 11] > 110)
@@ -508,7 +508,7 @@ namespace Capture96
                 {
                     warnings = true;
                     worker.ReportProgress(1, WL.ToString() + "nm - Mirror \t WARNING\r-> " + ((Convert.ToDouble(AverageOfFiveMeasurements[i, 3])) / 10000).ToString("0.000") + " OD");
-                    return;
+                    break;
                 }
             }
             if (!warnings)

@@ -436,6 +436,7 @@ namespace Capture96
             // switch raises the event.
             App.Instance.LanguageChangedEvent += new System.EventHandler(Instance_LanguageChangedEvent);
             App.Instance.SwitchLanguage(lang);
+            App.Instance.LanguageChangedEvent -= Instance_LanguageChangedEvent; // needed for this switch only
             _settings.Language = lang;
         }
 

@@ -627,9 +627,11 @@ namespace Capture96
         private void GetFunctionSeriesLL(CurveEquation curveEquation, out LineSeries lineSeriesFunction, out LineSeries lineSeriesFunctionBelow, out LineSeries lineSeriesFunctionAbove)
         {
             // get start and end value for the function
+            double startValue = GetFunctionStartValue(_measurement);
+            double endValue = GetFunctionEndValue(_measurement);
             // the same logit of the reading as the points
-            double startValue = Math.Log(GetFunctionStartValue(_measurement) / 4.0 / (1 - GetFunctionStartValue(_measurement) / 4.0));
-            double endValue = Math.Log(GetFunctionEndValue(_measurement) / 4.0 / (1 - GetFunctionEndValue(_measurement) / 4.0));
+            startValue = Math.Log(startValue / 4.0 / (1 - startValue / 4.0));
+            endValue = Math.Log(endValue / 4.0 / (1 - endValue / 4.0));
             double t_step_size = 0.004; // currently fixed, could be passed trough another method
             OxyColor color = OxyColors.Gray;
             lineSeriesFunction = new LineSeries { Title = curveEquation.EquationString };

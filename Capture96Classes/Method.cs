@@ -399,21 +399,21 @@ namespace Capture96Classes
             List<string> cutOffListOrdered = new List<string>();
             while (CutOffList.Count > 1)
             {
-                int index1 = 1;
+                int highestCutOffIndex = 1;
                 for (int i = 1; i < CutOffList.Count; i = i + 2)
                 {
-                    if (EvaluateCutOff(index1) < EvaluateCutOff(i))
+                    if (EvaluateCutOff(highestCutOffIndex) < EvaluateCutOff(i))
                     {
-                        index1 = i;
+                        highestCutOffIndex = i;
                     }
                 }
-                string cutOffExpresion = CutOffList[index1 - 1];
-                string classificationExpression = CutOffList[index1];
+                string classification = CutOffList[highestCutOffIndex - 1];
+                string cutOffExpression = CutOffList[highestCutOffIndex];
 
-                cutOffListOrdered.Add(cutOffExpresion);
-                cutOffListOrdered.Add(classificationExpression);
+                cutOffListOrdered.Add(classification);
+                cutOffListOrdered.Add(cutOffExpression);
 
-                CutOffList.RemoveRange(index1 - 1, 2);
+                CutOffList.RemoveRange(highestCutOffIndex - 1, 2);
             }
             cutOffListOrdered.Add(CutOffList[0]);
             CutOffList = cutOffListOrdered;

@@ -21,12 +21,12 @@ namespace Capture96Classes
             {
                 key = new RijndaelManaged();
 
-                // Create a salt
-                string salt = "PLACEHOLDER_PASSWORD";
+                // The password
+                string password = "PLACEHOLDER_PASSWORD";
                 // Create the bytes from the pass using some random salt
                 byte[] saltBytes = UTF8Encoding.UTF8.GetBytes("PLACEHOLDER_SALT");
                 // Create our Deriver to generate keys (128 bit block size)
-                Rfc2898DeriveBytes dKey = new Rfc2898DeriveBytes(salt, saltBytes);
+                Rfc2898DeriveBytes dKey = new Rfc2898DeriveBytes(password, saltBytes);
 
                 // Set the IV always to keysize / 8
                 key.IV = dKey.GetBytes(key.BlockSize / 8);

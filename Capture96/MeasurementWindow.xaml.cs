@@ -183,9 +183,9 @@ namespace Capture96
                 ProcessConcentrations(scatterSeriesConcentrations);
                 ProcessQnSamples(scatterSeriesQnSamples);
 
-                // Equation type index 3 selects the LL variants: log concentration on x and the
+                // A logit curve (LogitLog) selects the LL variants: log concentration on x and the
                 // logit of the reading on y, with fixed axes from 0 to 12 and from -8 to 8.
-                if (_measurement.MethodRef.CurveEquationRef.GetEquationTypeIndex == 3)
+                if (_measurement.MethodRef.CurveEquationRef.isLogit)
                 {
                     SetupPlotModelStyleLL(plotModel);
                 }
@@ -199,10 +199,10 @@ namespace Capture96
 
         }
 
-        // Log the concentrations when ÏNewMeasurement" is loaded twice
+        // Log the concentrations when "NewMeasurement" is loaded twice
         private void logConcForLoadedMeth()
         {
-            if (_measurement.MethodRef.CurveEquationRef.GetEquationTypeIndex == 3)
+            if (_measurement.MethodRef.CurveEquationRef.isLogit)
             {
                 for (int c = 0; c < 12; c++)
                 {
@@ -251,8 +251,8 @@ namespace Capture96
 
 
 
-            double avPG = 0.0;
-            int cntPG = 0;
+            double avP = 0.0;
+            int cntP = 0;
             for (int c = 0; c < 12; c++)
             {
                 for (int r = 0; r < 8; r++)
@@ -260,14 +260,14 @@ namespace Capture96
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
                     if (mf.FieldTypeHandle == FieldType.POS)
                     {
-                        avPG += mf.Value_combined;
-                        cntPG++;
+                        avP += mf.Value_combined;
+                        cntP++;
                     }
                 }
             }
-            if (cntPG > 0)
+            if (cntP > 0)
             {
-                _listBox_Validation.Items.Add("Average on Positive: \t" + Math.Round(avPG / cntPG, 3) + " OD");
+                _listBox_Validation.Items.Add("Average on Positive: \t" + Math.Round(avP / cntP, 3) + " OD");
             }
 
             double avLP = 0.0;
@@ -289,8 +289,8 @@ namespace Capture96
                 _listBox_Validation.Items.Add("Average on low Positive: \t" + Math.Round(avLP / cntLP, 3) + " OD");
             }
 
-            double avCO = 0.0;
-            int cntCO = 0;
+            double avCut = 0.0;
+            int cntCut = 0;
             for (int c = 0; c < 12; c++)
             {
                 for (int r = 0; r < 8; r++)
@@ -298,14 +298,14 @@ namespace Capture96
                     MeasurementField mf = _measurement.MeasurementFieldMatrix[c][r];
                     if (mf.FieldTypeHandle == FieldType.CUT)
                     {
-                        avCO += mf.Value_combined;
-                        cntCO++;
+                        avCut += mf.Value_combined;
+                        cntCut++;
                     }
                 }
             }
-            if (cntCO > 0)
+            if (cntCut > 0)
             {
-                _listBox_Validation.Items.Add("Average on cut-off: \t" + Math.Round(avCO / cntCO, 3) + " OD");
+                _listBox_Validation.Items.Add("Average on cut-off: \t" + Math.Round(avCut / cntCut, 3) + " OD");
             }
 
             double avLN = 0.0;
@@ -416,9 +416,7 @@ namespace Capture96
             // Add the concentration/absorption-pairs
             foreach (Concentration concentration in _measurement.MethodRef.ConcentrationList)
             {
-                double conc_absorption = Math.Round(concentration.Value_concentration, roundingDecimals);
-
-                if (_measurement.MethodRef.CurveEquationRef.GetEquationTypeIndex == 3)
+                if (_measurement.MethodRef.CurveEquationRef.isLogit)
                 {
                     // Same log/logit transform as the samples: x is ln(concentration) and y is the
                     // logit of the reading scaled to 0..1. Standards and samples must share this
@@ -449,10 +447,10 @@ namespace Capture96
 
                     if (mf.FieldTypeHandle == FieldType.S)
                     {
-                        // In type 3 mode AdditionalInformation holds the log concentration. The
+                        // For a logit curve AdditionalInformation holds the log concentration. The
                         // plotted point uses that log value, and the field then gets e^x back,
                         // rounded to 2 places.
-                        if (_measurement.MethodRef.CurveEquationRef.GetEquationTypeIndex == 3)
+                        if (_measurement.MethodRef.CurveEquationRef.isLogit)
                         {
                             double conc = Math.Round(Convert.ToDouble(mf.AdditionalInformation), 2);
                             // Logit of the reading after scaling 0..4 OD to 0..1: ln((m/4)/(1 -
@@ -496,9 +494,9 @@ namespace Capture96
             }
 
             // QN-Samples averaged
-            int[] _cnt = new int[97];
-            double[] _values = new double[97];
-            double[] _conc = new double[97];
+            int[] wellCounts = new int[97];
+            double[] valueSums = new double[97];
+            double[] concentrations = new double[97];
 
             // Get QN Samples only
             for (int c = 0; c < 12; c++)
@@ -509,9 +507,9 @@ namespace Capture96
 
                     if (mf.FieldTypeHandle == FieldType.S)
                     {
-                        _cnt[mf.IndexHandle]++;
-                        _values[mf.IndexHandle] += mf.Value_combined;
-                        _conc[mf.IndexHandle] += Convert.ToDouble(mf.AdditionalInformation);
+                        wellCounts[mf.IndexHandle]++;
+                        valueSums[mf.IndexHandle] += mf.Value_combined;
+                        concentrations[mf.IndexHandle] += Convert.ToDouble(mf.AdditionalInformation);
 
                     }
                 }
@@ -520,24 +518,24 @@ namespace Capture96
             //Get the average value of each field
             for (int i = 0, j = 1; j < 97; j++)
             {
-                if (_cnt[j] > 0)
+                if (wellCounts[j] > 0)
                 {
-                    _conc[j] = _conc[j] / _cnt[j];
+                    concentrations[j] = concentrations[j] / wellCounts[j];
                     if (i < 18)
                     {
-                        _listBox_qnSamples1.Items.Add("QN" + j + ":\t " + Math.Round(_conc[j],2) + "");
+                        _listBox_qnSamples1.Items.Add("QN" + j + ":\t " + Math.Round(concentrations[j],2) + "");
                     }
                     if (i >= 18 && i < 36)
                     {
-                        _listBox_qnSamples2.Items.Add("QN" + j + ":\t " + Math.Round(_conc[j],2) + "");
+                        _listBox_qnSamples2.Items.Add("QN" + j + ":\t " + Math.Round(concentrations[j],2) + "");
                     }
                     if (i >= 36 && i < 54)
                     {
-                        _listBox_qnSamples3.Items.Add("QN" + j + ":\t " + Math.Round(_conc[j],2) + "");
+                        _listBox_qnSamples3.Items.Add("QN" + j + ":\t " + Math.Round(concentrations[j],2) + "");
                     }
                     if (i >= 54)
                     {
-                        _listBox_qnSamples4.Items.Add("QN" + j + ":\t " + Math.Round(_conc[j],2) + "");
+                        _listBox_qnSamples4.Items.Add("QN" + j + ":\t " + Math.Round(concentrations[j],2) + "");
                     }
                     i++;
                 }
@@ -567,7 +565,7 @@ namespace Capture96
             LineSeries lineSeriesFunction;
             LineSeries lineSeriesFunctionBelow;
             LineSeries lineSeriesFunctionAbove;
-            if (_measurement.MethodRef.CurveEquationRef.GetEquationTypeIndex == 3)
+            if (_measurement.MethodRef.CurveEquationRef.isLogit)
             {
                 GetFunctionSeriesLL(curveEq, out lineSeriesFunction, out lineSeriesFunctionBelow, out lineSeriesFunctionAbove);
             }
@@ -719,7 +717,7 @@ namespace Capture96
             {
                 try
                 {
-                    // Puts type 3 S wells back into logged form right before saving; the update
+                    // Puts logit curve S wells back into logged form right before saving; the update
                     // below turns them into concentrations again, as a language switch does.
                     logConcForLoadedMeth();
                     _measurement.SaveToCryptoFile(sfd.FileName);
@@ -767,11 +765,11 @@ namespace Capture96
                 _tabItem_validation.Visibility = Visibility.Hidden;
 
                 // Move the label_dataArea to the border
-                int grid_dataArea = _grid_main.Children.IndexOf(_grid_dataArea);
+                int dataAreaIndex = _grid_main.Children.IndexOf(_grid_dataArea);
                 // A WPF element can have only one parent, so the grid must leave _grid_main before
                 // it can be the border's child. Re-adding with Add appends it, and Grid.Row stays
                 // 0, so the layout is unchanged.
-                _grid_main.Children.RemoveAt(grid_dataArea);
+                _grid_main.Children.RemoveAt(dataAreaIndex);
                 bd.Child = _grid_dataArea;
 
                 // print the border

@@ -176,7 +176,7 @@ namespace Capture96
             {
                 foreach (Point b in _selectedCells)
                 {
-                    ((MethodField)_fieldMatrix[(int)b.X][(int)b.Y]).FieldID = _IDChangeDialog.IDfield;
+                    _fieldMatrix[(int)b.X][(int)b.Y].FieldID = _IDChangeDialog.IDfield;
                     if (_methodFieldMatrix != null)
                         _methodFieldMatrix[(int)b.X][(int)b.Y].FieldID = _IDChangeDialog.IDfield;
                     UpdateVisualField(_fieldMatrix[(int)b.X][(int)b.Y], (int)b.X, (int)b.Y);
@@ -268,20 +268,20 @@ namespace Capture96
                 {
                     // Point equality compares X and Y, so a cell is never added twice while the
                     // drag goes on.
-                    if (!_selectedCells.Contains(new Point((double)column, (double)row)))
+                    if (!_selectedCells.Contains(new Point(column, row)))
                     {
-                        _selectedCells.Add(new Point((double)column, (double)row));
+                        _selectedCells.Add(new Point(column, row));
                         _borderMatrix[column, row].Background = Brushes.DeepSkyBlue;
                         
                     }
                 }
                 else
                 {
-                    if (_selectedCells.Contains(new Point((double)column, (double)row)))
+                    if (_selectedCells.Contains(new Point(column, row)))
                     {
-                        _selectedCells.Remove(new Point((double)column, (double)row));
+                        _selectedCells.Remove(new Point(column, row));
                         // A cell that leaves the rectangle gets its field-type background back.
-                        _borderMatrix[column, row].Background = ConvertFieldTypeToFieldTypeColor(((MethodField)_fieldMatrix[column][row]).FieldTypeHandle).BackgroundColor;
+                        _borderMatrix[column, row].Background = ConvertFieldTypeToFieldTypeColor(_fieldMatrix[column][row].FieldTypeHandle).BackgroundColor;
                     }
                 }
             }
@@ -306,7 +306,7 @@ namespace Capture96
         /// </summary>
         public void SetMeasurementField(MeasurementField measurementField, int column, int row)
         {
-            ((MethodField)this._fieldMatrix[column][row]).CloneMethodField((MethodField)measurementField);
+            this._fieldMatrix[column][row].CloneMethodField(measurementField);
             UpdateVisualField(measurementField, column, row);
         }
         /// <summary>
@@ -314,9 +314,9 @@ namespace Capture96
         /// </summary>
         public void UpdateVisualField(MethodField methodField, int x, int y)
         {
-            ((MethodField)this._fieldMatrix[x][y]).FieldTypeHandle = methodField.FieldTypeHandle;
-            ((MethodField)this._fieldMatrix[x][y]).IndexHandle = methodField.IndexHandle;
-            ((MethodField)this._fieldMatrix[x][y]).FieldID = methodField.FieldID;
+            this._fieldMatrix[x][y].FieldTypeHandle = methodField.FieldTypeHandle;
+            this._fieldMatrix[x][y].IndexHandle = methodField.IndexHandle;
+            this._fieldMatrix[x][y].FieldID = methodField.FieldID;
             // The argument is a MeasurementField, so this call goes to the MeasurementField
             // overload and not back into this method.
             UpdateVisualField(this._fieldMatrix[x][y], x, y);

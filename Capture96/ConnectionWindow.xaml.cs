@@ -141,7 +141,7 @@ namespace Capture96
                 return;
             }
 
-            Button test;
+            Button listedButton;
 
             // Buttons sit in the star columns at even indices, with a spacer between each. An even
             // count uses 7 columns: two buttons go to columns 2 and 4, four go to 0, 2, 4 and 6.
@@ -152,12 +152,12 @@ namespace Capture96
                 AddColumnsToGrid(_grid_ledetectSelection, true);
                 for (int j = 0; j < i; j++)
                 {
-                    test = (Button)_grid_ledetectSelection.Children[j];
+                    listedButton = (Button)_grid_ledetectSelection.Children[j];
 
                     if (i == 2)
-                        Grid.SetColumn(test, (j + 1) * 2);
+                        Grid.SetColumn(listedButton, (j + 1) * 2);
                     else if (i == 4)
-                        Grid.SetColumn(test, j * 2);
+                        Grid.SetColumn(listedButton, j * 2);
                     else
                         return;
                 }
@@ -167,14 +167,14 @@ namespace Capture96
                 AddColumnsToGrid(_grid_ledetectSelection, false);
                 for (int j = 0; j < i; j++)
                 {
-                    test = (Button)_grid_ledetectSelection.Children[j];
+                    listedButton = (Button)_grid_ledetectSelection.Children[j];
 
                     if (i == 1)
-                        Grid.SetColumn(test, 4);
+                        Grid.SetColumn(listedButton, 4);
                     else if (i == 3)
-                        Grid.SetColumn(test, (j + 1) * 2);
+                        Grid.SetColumn(listedButton, (j + 1) * 2);
                     else if (i == 5)
-                        Grid.SetColumn(test, j * 2);
+                        Grid.SetColumn(listedButton, j * 2);
                     else
                         return;
                 }

@@ -61,8 +61,8 @@ namespace Capture96 {
                 // Overwrites any existing file of that name.
                 System.IO.StreamWriter sw = new StreamWriter(dlg.FileName);
 
-                foreach (object page in _listBox_log.Items) {
-                    sw.WriteLine(page.ToString());
+                foreach (object logEntryItem in _listBox_log.Items) {
+                    sw.WriteLine(logEntryItem.ToString());
                 }
                 sw.Close();
             }

@@ -3,7 +3,7 @@ using Capture96Classes;
 namespace Capture96
 {
     /// <summary>
-    /// Details of the hovered well. border_MouseLeave sends Value -1, Index -1, type F and null
+    /// Details of the hovered well. border_MouseLeave sends Value -1, Index -1, type undefiend and null
     /// Information to mean that no well is hovered.
     /// </summary>
     public class FieldMagnifierEventArgs : EventArgs

@@ -105,9 +105,8 @@ namespace Capture96
         /// </summary>
         public void ReloadConcentrationListFromMethod()
         {
-            foreach (Concentration conStep in _method.ConcentrationList)
+            foreach (Concentration concentration in _method.ConcentrationList)
             {
-                Concentration concentration = conStep;
                 bool duplicate = false;
 
                 foreach (Grid listBoxItem in _listBox_concentrations.Items)
@@ -126,9 +125,8 @@ namespace Capture96
                 int delete = i; // stays set when the method has no concentrations left
                 bool match = false;
 
-                foreach (Concentration conStep in _method.ConcentrationList)
+                foreach (Concentration concentration in _method.ConcentrationList)
                 {
-                    Concentration concentration = conStep;
                     if (((Label)listBoxItem.Children[1]).Content.ToString() == concentration.Name)
                     {
                         match = true;
@@ -162,7 +160,7 @@ namespace Capture96
         private void AddAndSetCutOffListBoxItem(string content)
         {
             // Schablone finden
-            Grid gridListBoxItem = new Grid();
+            Grid gridListBoxItem;
 
             if (_listBox_cutOff.Items.Count % 2 == 0)
             {
@@ -181,8 +179,7 @@ namespace Capture96
         private void AddAndSetConcentrationListBoxItem(string name, string concentration)
         {
             // Schablone finden
-            Grid gridListBoxItem = new Grid();
-            gridListBoxItem = GetGridListBoxItemFromResource("concentrationListBoxItem");
+            Grid gridListBoxItem = GetGridListBoxItemFromResource("concentrationListBoxItem");
             ((TextBox)gridListBoxItem.Children[0]).Text = concentration;
             ((Label)gridListBoxItem.Children[1]).Content = name;
             _listBox_concentrations.Items.Add(gridListBoxItem);
@@ -200,12 +197,12 @@ namespace Capture96
             copy = (Grid)System.Windows.Markup.XamlReader.Load(xmlReader);
 
             if (copy.Children[0].GetType() == typeof(Button))
-                ((Button)copy.Children[0]).Click += new RoutedEventHandler(MethodAdvancedSettingsWindow_Click);
+                ((Button)copy.Children[0]).Click += new RoutedEventHandler(FormulaButton_Click);
 
             return copy;
         }
 
-        private void MethodAdvancedSettingsWindow_Click(object sender, RoutedEventArgs e)
+        private void FormulaButton_Click(object sender, RoutedEventArgs e)
         {
             // Only one formula editor is open at a time. A click while it is open just focuses it
             // and does not change which button it edits.
@@ -383,9 +380,7 @@ namespace Capture96
         private void AddAndSetValidationListBoxItem(string content)
         {
             // Schablone finden
-            Grid gridListBoxItem = new Grid();
-
-            gridListBoxItem = GetValidationGridListBoxItemFromResource("validationListBoxItem_formula");
+            Grid gridListBoxItem = GetValidationGridListBoxItemFromResource("validationListBoxItem_formula");
             ((Button)gridListBoxItem.Children[0]).Content = content;
             _listBox_validation.Items.Add(gridListBoxItem);
         }
@@ -411,12 +406,12 @@ namespace Capture96
             copy = (Grid)System.Windows.Markup.XamlReader.Load(xmlReader);
 
             if (copy.Children[0].GetType() == typeof(Button))
-                ((Button)copy.Children[0]).Click += new RoutedEventHandler(ValidationSettingsWindow_Click);
+                ((Button)copy.Children[0]).Click += new RoutedEventHandler(ValidationFormulaButton_Click);
 
             return copy;
         }
 
-        private void ValidationSettingsWindow_Click(object sender, RoutedEventArgs e)
+        private void ValidationFormulaButton_Click(object sender, RoutedEventArgs e)
         {
             // Only one validation editor is open at a time. A click while it is open just focuses
             // it.

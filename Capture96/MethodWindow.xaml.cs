@@ -191,14 +191,12 @@ namespace Capture96
 
         private void ProcessIndexingMarkTypeAllTheSame(List<Point> selectedCells, FieldType fieldType, string IDfield)
         {
-            Point tmpPoint;
             MethodField newMethodField;
             int x, y;
 
             foreach (Point cell in selectedCells)
             {
-                tmpPoint = cell;
-                DecreaseIndexLockBasedOnType(_method.MethodFieldMatrix[(int)tmpPoint.X][(int)tmpPoint.Y]);
+                DecreaseIndexLockBasedOnType(_method.MethodFieldMatrix[(int)cell.X][(int)cell.Y]);
             }
 
             // All selected wells share one field and one index, counted selectedCells.Count times.
@@ -207,9 +205,8 @@ namespace Capture96
 
             foreach (Point cell in selectedCells)
             {
-                tmpPoint = cell;
-                x = (int)tmpPoint.X;
-                y = (int)tmpPoint.Y;
+                x = (int)cell.X;
+                y = (int)cell.Y;
 
                 _method.MethodFieldMatrix[x][y].CloneMethodField(newMethodField);
                 _capture96Table_main.UpdateVisualField(_method.MethodFieldMatrix[x][y], x, y);
@@ -312,7 +309,7 @@ namespace Capture96
         /// </summary>
         private MethodField GetMethodFieldBasedOnFieldType(FieldType fieldType, int countOnLock, string FieldID)
         {
-            MethodField methodField = new MethodField();
+            MethodField methodField;
 
             if (_markDialog.FieldTypeHandle == FieldType.QN || _markDialog.FieldTypeHandle == FieldType.QV)
                 methodField = new MethodField(fieldType, GetCurrentPatientIndexAndIncreaseLock(countOnLock), FieldID);
@@ -338,15 +335,15 @@ namespace Capture96
         {
             if (methodField_toOveride.IndexHandle > 0)
             {
-                int indexList = methodField_toOveride.IndexHandle - 1;
+                int listIndex = methodField_toOveride.IndexHandle - 1;
                 if ((methodField_toOveride.FieldTypeHandle == FieldType.QN) || (methodField_toOveride.FieldTypeHandle == FieldType.QV))
                 {
-                    _patientIndexList[indexList] = _patientIndexList[indexList] - 1;
+                    _patientIndexList[listIndex] = _patientIndexList[listIndex] - 1;
                 }
                 else if (methodField_toOveride.FieldTypeHandle == FieldType.S)
                 {
-                    _concentrationIndexList[indexList] = _concentrationIndexList[indexList] - 1;
-                    if(_concentrationIndexList[indexList] <= 0)                    
+                    _concentrationIndexList[listIndex] = _concentrationIndexList[listIndex] - 1;
+                    if(_concentrationIndexList[listIndex] <= 0)                    
                     {
                         // The name is built the same way as when the concentration was added. The
                         // concentration is removed only once the last well using that index is

@@ -185,14 +185,14 @@ namespace Capture96
         {
             serialPort.Write(data+"\r");
             Thread.Sleep(100);
-            string vratka = "";
+            string reply = "";
             DateTime deadline = DateTime.Now.AddMilliseconds(60000);
-            while (!vratka.Contains("\r") && DateTime.Now < deadline) { Thread.Sleep(10); vratka += serialPort.ReadExisting(); }
+            while (!reply.Contains("\r") && DateTime.Now < deadline) { Thread.Sleep(10); reply += serialPort.ReadExisting(); }
             // A reply containing "RY" resends the same command, and the resent command's reply is
             // returned instead.
-            if (vratka.Contains("RY")) vratka =  sendCommand(data);
-            if (vratka.Contains("OD")) _button_QCStart.IsEnabled = true;
-			return vratka;
+            if (reply.Contains("RY")) reply =  sendCommand(data);
+            if (reply.Contains("OD")) _button_QCStart.IsEnabled = true;
+			return reply;
 		}// sendCommand
 
 

@@ -290,8 +290,7 @@ namespace Capture96
         private void positionTest(System.ComponentModel.BackgroundWorker worker)
         {
             sendCommand("YI");
-            int[,] res = new int[8, 12];
-            res = getMeasurmentValues(450);
+            int[,] res = getMeasurmentValues(450);
 
             #region Row_1 & 12 Test
 
@@ -466,7 +465,7 @@ namespace Capture96
 
             for(int i = 0; i < 5; i++)
             {
-                int[,] tmp = getMeasurmentValues(Convert.ToInt32(WL));
+                int[,] tmp = getMeasurmentValues(WL);
                 while (this.waitingForAnswer)
                 {
                 }
@@ -520,11 +519,11 @@ namespace Capture96
 
             for (int i = 0; i < 8; i++)
             {
-                double cv2od450 = calcCv(i, repeatResults, AverageOfFiveMeasurements, 3, worker);
-                if (cv2od450 > 0.8)
+                double cvMirror = calcCv(i, repeatResults, AverageOfFiveMeasurements, 3, worker);
+                if (cvMirror > 0.8)
                 {
                     resultWarnings = true;
-                    worker.ReportProgress(1, WL.ToString() + "nm - Mirror \t WARNING \r-> " + cv2od450.ToString("0.00") + " CV% ");
+                    worker.ReportProgress(1, WL.ToString() + "nm - Mirror \t WARNING \r-> " + cvMirror.ToString("0.00") + " CV% ");
                     break;
                 }
             }
@@ -543,7 +542,7 @@ namespace Capture96
 
             for (int i = 0; i < 5; i++)
             {
-                int[,] tmp = getMeasurmentValues(Convert.ToInt32(WL));
+                int[,] tmp = getMeasurmentValues(WL);
                 while (this.waitingForAnswer)
                 {
                 }
@@ -647,11 +646,11 @@ namespace Capture96
             // 2OD
             for (int i = 0; i < 8; i++)
             {
-                double cv2od450 = calcCv(i, repeatResults, AverageOfFiveMeasurements, 4, worker);
-                if (cv2od450 > 0.6)
+                double cv2od = calcCv(i, repeatResults, AverageOfFiveMeasurements, 4, worker);
+                if (cv2od > 0.6)
                 {
                     resultWarnings = true;
-                    worker.ReportProgress(1, WL.ToString() + "nm - 2 OD \t WARNING \r-> " + cv2od450.ToString("0.00") + " CV% ");
+                    worker.ReportProgress(1, WL.ToString() + "nm - 2 OD \t WARNING \r-> " + cv2od.ToString("0.00") + " CV% ");
                     break;
                 }
             }
@@ -663,11 +662,11 @@ namespace Capture96
             resultWarnings = false;
             for (int i = 0; i < 8; i++)
             {
-                double cv1od450 = calcCv(i, repeatResults, AverageOfFiveMeasurements, 5, worker);
-                if (cv1od450 > 0.6)
+                double cv1od = calcCv(i, repeatResults, AverageOfFiveMeasurements, 5, worker);
+                if (cv1od > 0.6)
                 {
                     resultWarnings = true;
-                    worker.ReportProgress(1, WL.ToString() + "nm - 1 OD \t WARNING \r-> " + cv1od450.ToString("0.00") + " CV% ");
+                    worker.ReportProgress(1, WL.ToString() + "nm - 1 OD \t WARNING \r-> " + cv1od.ToString("0.00") + " CV% ");
                     break;
                 }
             }
@@ -679,11 +678,11 @@ namespace Capture96
             resultWarnings = false;
             for (int i = 0; i < 8; i++)
             {
-                double cv06od450 = calcCv(i, repeatResults, AverageOfFiveMeasurements, 6, worker);
-                if (cv06od450 > 0.6)
+                double cv06od = calcCv(i, repeatResults, AverageOfFiveMeasurements, 6, worker);
+                if (cv06od > 0.6)
                 {
                     resultWarnings = true;
-                    worker.ReportProgress(1, WL.ToString() + "nm - 0.6 OD \t WARNING \r-> " + cv06od450.ToString("0.00") + " CV% ");
+                    worker.ReportProgress(1, WL.ToString() + "nm - 0.6 OD \t WARNING \r-> " + cv06od.ToString("0.00") + " CV% ");
                     break;
                 }
             }
@@ -722,9 +721,7 @@ namespace Capture96
         private double calcCv(int i, int[][,] repeatResults, int[,] averageOfFiveMeasurements, int glass, System.ComponentModel.BackgroundWorker worker)
         {
             double standardDeviation = Math.Sqrt((double)1/4 *((Math.Pow((double)repeatResults[0][i, glass] - averageOfFiveMeasurements[i, glass],2))+(Math.Pow((double)repeatResults[1][i, glass] - averageOfFiveMeasurements[i, glass], 2)) + (Math.Pow((double)repeatResults[2][i, glass] - averageOfFiveMeasurements[i, glass], 2)) + (Math.Pow((double)repeatResults[3][i, glass] - averageOfFiveMeasurements[i, glass], 2)) + (Math.Pow((double)repeatResults[4][i, glass] - averageOfFiveMeasurements[i, glass], 2))));
-            double tmpResult = (standardDeviation / (double)averageOfFiveMeasurements[i, glass]) * 100;
-            
-            return tmpResult;
+            return (standardDeviation / (double)averageOfFiveMeasurements[i, glass]) * 100;
         }
 
         private void _button_QCResultsPrint_Click(object sender, RoutedEventArgs e)

@@ -164,7 +164,7 @@ namespace Capture96
             // skips the close button and anything derived from Grid.
             foreach (object item in _grid_main.Children)
             {
-                if (item.GetType() == (new Grid()).GetType())
+                if (item.GetType() == typeof(Grid))
                 {
                     ((Grid)item).Margin = new Thickness(0, 0, 0, 0);
                     Grid.SetColumn(item as Grid, 1);
@@ -295,7 +295,7 @@ namespace Capture96
         {
             foreach (object item in _grid_main.Children)
             {
-                if (item.GetType() == (new Grid()).GetType())
+                if (item.GetType() == typeof(Grid))
                     ((Grid)item).Visibility = Visibility.Hidden;
             }
         }
@@ -306,8 +306,8 @@ namespace Capture96
 
             // The control Name decides the page, so renaming a TreeViewItem in the XAML needs the
             // matching case here.
-            string senderTag = ((TreeViewItem)sender).Name;
-            switch (senderTag)
+            string senderName = ((TreeViewItem)sender).Name;
+            switch (senderName)
             {
                 case "_treeViewItem_general_general":
                     _grid_general_general.Visibility = Visibility.Visible;

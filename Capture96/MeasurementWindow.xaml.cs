@@ -817,12 +817,12 @@ namespace Capture96
 
         private void _tabItem_quantitative_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _textBox_quantiativeInfo.Visibility = Visibility.Visible;
+            _textBox_quantitativeInfo.Visibility = Visibility.Visible;
         }
 
         private void _tabItem_default_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _textBox_quantiativeInfo.Visibility = Visibility.Hidden;
+            _textBox_quantitativeInfo.Visibility = Visibility.Hidden;
         }
 
 

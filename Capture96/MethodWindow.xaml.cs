@@ -392,7 +392,7 @@ namespace Capture96
             SetupContent();
         }
 
-        private void _buttton_open_Click(object sender, RoutedEventArgs e)
+        private void _button_open_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -492,7 +492,7 @@ namespace Capture96
             _textBox_information_selection.Visibility = Visibility.Hidden;
         }
 
-        private void _buttton_advancedMethodSettings_Click(object sender, RoutedEventArgs e)
+        private void _button_advancedMethodSettings_Click(object sender, RoutedEventArgs e)
         {
             // Only one advanced window exists at a time. Its Closed handler clears the field, so
             // the next click creates a new one.

@@ -97,7 +97,7 @@ namespace Capture96
             _QC_data.Content = nominals.Substring(0, pos);
 
             _Position_log.Items.Add(nominals.Substring(pos + 10, acc - pos - 11));
-            _Acurracy_log.Items.Add(nominals.Substring(acc + 10, prec - acc - 11));
+            _Accuracy_log.Items.Add(nominals.Substring(acc + 10, prec - acc - 11));
             _Precision_log.Items.Add(nominals.Substring(prec + 11, nominals.Length - (prec + 11)));
             _button_QCResultsSave.IsEnabled = false;
         }
@@ -221,7 +221,7 @@ namespace Capture96
                         _Position_log.Items.Add(e.UserState.ToString());
                         break;
                     case ("accuracyLog"):
-                        _Acurracy_log.Items.Add(e.UserState.ToString());
+                        _Accuracy_log.Items.Add(e.UserState.ToString());
                         break;
                     case ("precisionLog"):
                         
@@ -744,7 +744,7 @@ namespace Capture96
             _QC_header_Accuracy.Foreground = Brushes.Black;
             _QC_header_Precision.Foreground = Brushes.Black;
             _Position_log.Background = (System.Windows.Media.Brush)bc.ConvertFrom("#FFF9F9F9");
-            _Acurracy_log.Background = (System.Windows.Media.Brush)bc.ConvertFrom("#FFF9F9F9");
+            _Accuracy_log.Background = (System.Windows.Media.Brush)bc.ConvertFrom("#FFF9F9F9");
             _Precision_log.Background = (System.Windows.Media.Brush)bc.ConvertFrom("#FFF9F9F9");
 
             if (printDialog.ShowDialog() == true)
@@ -764,7 +764,7 @@ namespace Capture96
             _QC_SaveIcon.Visibility = Visibility.Visible;
             _grid_QCqualitativeResults.Background = (System.Windows.Media.Brush)bc.ConvertFrom("#CC1E1E1E");
             _Position_log.Background = Brushes.White;
-            _Acurracy_log.Background = Brushes.White;
+            _Accuracy_log.Background = Brushes.White;
             _Precision_log.Background = Brushes.White;
             
             this.Arrange(new Rect(0, 0, pageSize.Width, pageSize.Height));
@@ -789,7 +789,7 @@ namespace Capture96
                     log = log + item.ToString() + "\r\n€";
                 }
                 log = log + "Accuracy" + "\r\n";
-                foreach (var item in _Acurracy_log.Items)
+                foreach (var item in _Accuracy_log.Items)
                 {
                     log = log + item.ToString() + "\r\n€";
                 }
